@@ -16,9 +16,10 @@ namespace FARRPlugin
 		    get { return m_SearchValue; }
 		    private set { m_SearchValue = value; }
 		}
-	    public SearchChanger(string Caption, string SearchValue, string Icon, string Shortcut)
+	    public SearchChanger(FARRPluginBase pluginBase, string Caption, string SearchValue, string Icon, string Shortcut)
             : base(Icon, Shortcut)
 		{
+			this.pluginBase = pluginBase;
 			this.m_Caption = Caption;
 			this.SearchValue = SearchValue;
 		}

@@ -42,6 +42,12 @@ internal partial class Module1
 	[FixedAddressValueType]
 	internal unsafe static delegate*<void>* __onexitend_app_domain;
 
+	internal unsafe static void* hostptr;
+
+	internal unsafe static delegate* unmanaged[Cdecl]<void*, sbyte*, void*, int> callbackfp_set_strval;
+
+	internal unsafe static delegate* unmanaged[Cdecl]<void*, int, E_SearchStateT, int> callbackfp_notifysearchstatechanged;
+
 	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -311,6 +317,15 @@ internal partial class Module1
 		ReleaseHolder(e);
 	}
 
+	internal unsafe static int PluginFunc_DoInit(sbyte* inifilename, sbyte* currentdirectory, int hostversion, void* hostptr, delegate* unmanaged[Cdecl]<void*, sbyte*, void*, int> set_strval, delegate* unmanaged[Cdecl]<void*, int, E_SearchStateT, int> notifysearchstatechanged)
+	{
+		Module1.hostptr = hostptr;
+		callbackfp_set_strval = set_strval;
+		callbackfp_notifysearchstatechanged = notifysearchstatechanged;
+		int result = MyPlugin_DoInit();
+		return result;
+	}
+
 	internal static int PluginFunc_DoShutDown()
 	{
 		int result = MyPlugin_DoShutdown();
@@ -381,6 +396,12 @@ internal partial class Module1
 	{
 		FARRPluginRCW.MyPlugin_SetStrVal(varname, val);
 		return 0;
+	}
+
+	internal unsafe static int MyPlugin_SupportCheck(sbyte* testname, int version)
+	{
+		int result = (new string(testname) == "FARR") ? 1 : 0;
+		return result;
 	}
 
 	internal static int MyPlugin_DoAdvConfig()
