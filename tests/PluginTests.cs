@@ -116,6 +116,19 @@ public unsafe class PluginTests : IDisposable
 	}
 
 	[Fact]
+	public void RegexSearchMatchListsResultsAndSearchEndsClearsThem()
+	{
+		fixed (byte* raw = Ansi("go color"), group = Ansi("color"))
+		{
+			sbyte* groups = (sbyte*)group;
+			Assert.Equal(1, Module1.PluginFunc_Inform_RegexSearchMatch((sbyte*)raw, (sbyte*)raw, 1, &groups));
+		}
+		Assert.Equal(3, Module1.PluginFunc_Ask_HowManyItemResultsAreReady());
+		Module1.PluginFunc_Inform_SearchEnds();
+		Assert.Equal(0, Module1.PluginFunc_Ask_HowManyItemResultsAreReady());
+	}
+
+	[Fact]
 	public void SearchMatchingNoCaptionHidesResults()
 	{
 		Search("go zzz");

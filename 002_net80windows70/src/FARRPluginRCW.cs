@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using FARRPlugin;
 
@@ -9,7 +11,7 @@ internal static class FARRPluginRCW
 
 	internal static int MyPlugin_DoInitRCW()
 	{
-		foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+		foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
 		{
 			foreach (Type type in assembly.GetTypes())
 			{
@@ -32,7 +34,7 @@ internal static class FARRPluginRCW
 	{
 		byte[] bytes = Encoding.Default.GetBytes(text);
 		int length = Math.Min(bytes.Length, maxlen - 1);
-		System.Runtime.InteropServices.Marshal.Copy(bytes, 0, (IntPtr)destbuf, length);
+		Marshal.Copy(bytes, 0, (IntPtr)destbuf, length);
 		destbuf[length] = 0;
 	}
 
