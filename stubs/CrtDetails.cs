@@ -1,6 +1,5 @@
 // Stand-in: the C++/CLI runtime's start-up part that Module1 was compiled against.
 // No job runs through it; it only lets Module1 compile and load.
-using System;
 
 namespace CrtDetails
 {
