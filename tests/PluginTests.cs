@@ -105,6 +105,8 @@ public unsafe class PluginTests : IDisposable
 		Assert.Equal(E_ResultAvailableStateT.E_ResultAvailableState_ItemResults, Module1.PluginFunc_Ask_IsAnyResultAvailable());
 		Assert.Equal(2, Module1.PluginFunc_Ask_HowManyItemResultsAreReady());
 		Assert.Equal("Home (h)", Caption(1));
+		Search("go HOM");
+		Assert.Equal(1, Module1.PluginFunc_Ask_HowManyItemResultsAreReady());
 	}
 
 	[Fact]
@@ -129,10 +131,14 @@ public unsafe class PluginTests : IDisposable
 	}
 
 	[Fact]
-	public void SearchMatchingNoCaptionHidesResults()
+	public void SearchMatchingNoCaptionOrNoListHidesResults()
 	{
 		Search("go zzz");
 		Assert.Equal(new[] { 0 }, m_Notified);
+		Assert.Equal(E_ResultAvailableStateT.E_ResultAvailableState_None, Module1.PluginFunc_Ask_IsAnyResultAvailable());
+		Search("go");
+		Search("hello");
+		Assert.Equal(0, Module1.PluginFunc_Ask_HowManyItemResultsAreReady());
 		Assert.Equal(E_ResultAvailableStateT.E_ResultAvailableState_None, Module1.PluginFunc_Ask_IsAnyResultAvailable());
 	}
 

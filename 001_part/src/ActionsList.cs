@@ -29,7 +29,7 @@ namespace FARRPlugin
 			
 			foreach(ActionItem action in SourceList)
 			{
-				if (action.Caption.ToLower().Contains(KeyKeywords))
+				if (action.Caption.ToLower().Contains(KeyKeywords.ToLower()))
                     Add(action);
 			}
 			return Count;

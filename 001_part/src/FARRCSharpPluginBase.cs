@@ -61,7 +61,7 @@ namespace FARRCSharpSDK
             {
                 ClearTemporaryItems();
                 m_CurrentList = null;
-                m_ResultsAvailableState = EResultsAvailableState.eList;
+                ClearResults();
                 foreach (ActionsList list in m_ActionLists)
                 {
                     Regex currentRegext = new Regex(list.ActivatorRegex);
