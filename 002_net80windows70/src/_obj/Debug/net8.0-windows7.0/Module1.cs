@@ -48,86 +48,86 @@ internal partial class Module1
 
 	internal unsafe static delegate* unmanaged[Cdecl]<void*, int, E_SearchStateT, int> callbackfp_notifysearchstatechanged;
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("mfc140u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public unsafe static extern ATL.StringData* aej(ATL.StringData* P_0);
+	public unsafe static extern ATL.StringData* ConstructStringData(ATL.StringData* P_0);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("oleaut32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	public unsafe static extern uint SysStringByteLen(char* P_0);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", EntryPoint = "strrchr", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public unsafe static extern sbyte* aet(sbyte* P_0, int P_1);
+	public unsafe static extern sbyte* FindLastChar(sbyte* P_0, int P_1);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("mfc140u.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	public static extern void AfxThrowOleException(int P_0);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	public unsafe static extern sbyte* strncpy(sbyte* P_0, sbyte* P_1, uint P_2);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("mfc140u.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	public static extern void AfxThrowMemoryException();
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("oleaut32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	public unsafe static extern char* SysAllocStringByteLen(sbyte* P_0, uint P_1);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("oleaut32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	public unsafe static extern int VariantCopy(tagVARIANT* P_0, tagVARIANT* P_1);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	public unsafe static extern sbyte* strcpy(sbyte* P_0, sbyte* P_1);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	public unsafe static extern int strcmp(sbyte* P_0, sbyte* P_1);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	public unsafe static extern void delete(void* P_0);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	public unsafe static extern void aek(void* P_0);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("mfc140u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public unsafe static extern CWinApp* ael(CWinApp* P_0, char* P_1);
+	public unsafe static extern CWinApp* ConstructWinApp(CWinApp* P_0, char* P_1);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("mfc140u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public unsafe static extern int aem(CWinApp* P_0);
+	public unsafe static extern int InitWinApp(CWinApp* P_0);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("mfc140u.dll", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public unsafe static extern void aen(CWinApp* P_0);
+	public unsafe static extern void DestroyWinApp(CWinApp* P_0);
 
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	[SuppressUnmanagedCodeSecurity]
 	public unsafe static extern void* _getFiberPtrId();
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	public static extern void _amsg_exit(int P_0);
@@ -136,54 +136,54 @@ internal partial class Module1
 	[SuppressUnmanagedCodeSecurity]
 	public static extern void __security_init_cookie();
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	public static extern void Sleep(uint P_0);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern void aeo(string mainMessage, Exception ex);
+	public static extern void ThrowModuleLoadException(string mainMessage, Exception ex);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern void aeo(string mainMessage);
+	public static extern void ThrowModuleLoadException(string mainMessage);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	public static extern void aep();
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern void aeq(Exception ex2, Exception ex1);
+	public static extern void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
-	public static extern void aer(EventHandler handler);
+	public static extern void RegisterUnloadHandler(EventHandler handler);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	public static extern void _cexit();
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	public unsafe static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS* P_0);
 
-	[DllImport("coloradomytrain3pi2.exe", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[SuppressUnmanagedCodeSecurity]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	public static extern void terminate();
 
 	internal unsafe static sbyte* strrchr(sbyte* _Str, int _Ch)
 	{
-		sbyte* result = aet(_Str, _Ch);
+		sbyte* result = FindLastChar(_Str, _Ch);
 		return result;
 	}
 
@@ -281,7 +281,7 @@ internal partial class Module1
 	[SpecialName]
 	internal unsafe static CArchive* CopyArchive(CArchive* e, CArchive* arSrc)
 	{
-		aej((ATL.StringData*)((byte*)e + 20));
+		ConstructStringData((ATL.StringData*)((byte*)e + 20));
 		return e;
 	}
 
@@ -527,12 +527,12 @@ internal partial class Module1
 
 	internal unsafe static void DestroyApp(CMSVC_TestPluginApp* e)
 	{
-		aen((CWinApp*)e);
+		DestroyWinApp((CWinApp*)e);
 	}
 
 	internal unsafe static int InitApp(CMSVC_TestPluginApp* e)
 	{
-		aem((CWinApp*)e);
+		InitWinApp((CWinApp*)e);
 		int result = 1;
 		return result;
 	}
@@ -638,7 +638,7 @@ internal partial class Module1
 	internal unsafe static void RegisterUnloadStep(LanguageSupport* A_0)
 	{
 		SetRootMessage((StringRoot*)A_0, "The C++ module failed to load during registration for the unload events.\n");
-		aer(DomainUnload);
+		RegisterUnloadHandler(DomainUnload);
 	}
 
 	internal static void RunAppExitCallbacks()
@@ -690,11 +690,11 @@ internal partial class Module1
 		}
 		catch (Exception ex)
 		{
-			aeq(innerException, ex);
+			ThrowNestedModuleLoadException(innerException, ex);
 		}
 		catch
 		{
-			aeq(innerException, null);
+			ThrowNestedModuleLoadException(innerException, null);
 		}
 	}
 
@@ -724,7 +724,7 @@ internal partial class Module1
 			{
 				Cleanup(A_0, ex);
 			}
-			aeo(GetRootMessage((StringRoot*)A_0), ex);
+			ThrowModuleLoadException(GetRootMessage((StringRoot*)A_0), ex);
 		}
 		catch
 		{
@@ -732,7 +732,7 @@ internal partial class Module1
 			{
 				Cleanup(A_0, null);
 			}
-			aeo(GetRootMessage((StringRoot*)A_0), (Exception)null);
+			ThrowModuleLoadException(GetRootMessage((StringRoot*)A_0), (Exception)null);
 		}
 	}
 
