@@ -64,8 +64,8 @@ namespace FARRCSharpSDK
                 ClearResults();
                 foreach (ActionsList list in m_ActionLists)
                 {
-                    Regex currentRegext = new Regex(list.ActivatorRegex);
-                    if (currentRegext.IsMatch(SearchStringRaw))
+                    Regex currentRegex = new Regex(list.ActivatorRegex);
+                    if (currentRegex.IsMatch(SearchStringRaw))
                     {
                         if (m_CurrentList == null || m_CurrentList.ActivatorRegex.Length < list.ActivatorRegex.Length)
                         {
