@@ -183,8 +183,7 @@ internal partial class Module1
 
 	internal unsafe static sbyte* strrchr(sbyte* _Str, int _Ch)
 	{
-		sbyte* result = FindLastChar(_Str, _Ch);
-		return result;
+		return FindLastChar(_Str, _Ch);
 	}
 
 	internal static void ThrowComError(int hr)
@@ -231,8 +230,7 @@ internal partial class Module1
 
 	internal unsafe static char* CopyBstrValue(ATL.CComBSTR* e)
 	{
-		char* result = ((!IsNullBstr(e)) ? SysAllocStringByteLen((sbyte*)(*(char**)e), SysStringByteLen(*(char**)e)) : null);
-		return result;
+		return !IsNullBstr(e) ? SysAllocStringByteLen((sbyte*)(*(char**)e), SysStringByteLen(*(char**)e)) : null;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -251,8 +249,7 @@ internal partial class Module1
 
 	internal unsafe static int InternalCopyVariant(ATL.CComVariant* e, tagVARIANT* pSrc)
 	{
-		int result = VariantCopy((tagVARIANT*)e, pSrc);
-		return result;
+		return VariantCopy((tagVARIANT*)e, pSrc);
 	}
 
 	internal unsafe static void CopyVariantOrThrow(ATL.CComVariant* e, tagVARIANT* pSrc)
@@ -322,74 +319,62 @@ internal partial class Module1
 		Module1.hostptr = hostptr;
 		callbackfp_set_strval = set_strval;
 		callbackfp_notifysearchstatechanged = notifysearchstatechanged;
-		int result = MyPlugin_DoInit();
-		return result;
+		return MyPlugin_DoInit();
 	}
 
 	internal static int PluginFunc_DoShutDown()
 	{
-		int result = MyPlugin_DoShutdown();
-		return result;
+		return MyPlugin_DoShutdown();
 	}
 
 	internal unsafe static int PluginFunc_GetStrVal(sbyte* varname, sbyte* destbuf, int maxlen)
 	{
-		int result = MyPlugin_GetStrVal(varname, destbuf, maxlen);
-		return result;
+		return MyPlugin_GetStrVal(varname, destbuf, maxlen);
 	}
 
 	internal unsafe static int PluginFunc_SetStrVal(sbyte* varname, void* val)
 	{
-		int result = MyPlugin_SetStrVal(varname, val);
-		return result;
+		return MyPlugin_SetStrVal(varname, val);
 	}
 
 	internal unsafe static int PluginFunc_SupportCheck(sbyte* testname, int version)
 	{
-		int result = MyPlugin_SupportCheck(testname, version);
-		return result;
+		return MyPlugin_SupportCheck(testname, version);
 	}
 
 	internal static int PluginFunc_DoAdvConfig()
 	{
-		int result = MyPlugin_DoAdvConfig();
-		return result;
+		return MyPlugin_DoAdvConfig();
 	}
 
 	internal static int PluginFunc_DoShowReadMe()
 	{
-		int result = MyPlugin_DoShowReadMe();
-		return result;
+		return MyPlugin_DoShowReadMe();
 	}
 
 	internal static int PluginFunc_SetState(int newstateval)
 	{
-		int result = MyPlugin_SetState(newstateval);
-		return result;
+		return MyPlugin_SetState(newstateval);
 	}
 
 	internal unsafe static int MyPlugin_DllEntryPoint(HINSTANCE__* hinst, uint reason, void* lpReserved)
 	{
-		int result = 1;
-		return result;
+		return 1;
 	}
 
 	internal static int MyPlugin_DoInit()
 	{
-		int result = FARRPluginRCW.MyPlugin_DoInitRCW();
-		return result;
+		return FARRPluginRCW.MyPlugin_DoInitRCW();
 	}
 
 	internal static int MyPlugin_DoShutdown()
 	{
-		int result = FARRPluginRCW.MyPlugin_DoShutdown();
-		return result;
+		return FARRPluginRCW.MyPlugin_DoShutdown();
 	}
 
 	internal unsafe static int MyPlugin_GetStrVal(sbyte* varname, sbyte* destbuf, int maxlen)
 	{
-		int result = FARRPluginRCW.MyPlugin_GetStrVal(varname, destbuf, maxlen);
-		return result;
+		return FARRPluginRCW.MyPlugin_GetStrVal(varname, destbuf, maxlen);
 	}
 
 	internal unsafe static int MyPlugin_SetStrVal(sbyte* varname, void* val)
@@ -400,20 +385,17 @@ internal partial class Module1
 
 	internal unsafe static int MyPlugin_SupportCheck(sbyte* testname, int version)
 	{
-		int result = (new string(testname) == "FARR") ? 1 : 0;
-		return result;
+		return (new string(testname) == "FARR") ? 1 : 0;
 	}
 
 	internal static int MyPlugin_DoAdvConfig()
 	{
-		int result = FARRPluginRCW.MyPlugin_DoAdvConfig();
-		return result;
+		return FARRPluginRCW.MyPlugin_DoAdvConfig();
 	}
 
 	internal static int MyPlugin_DoShowReadMe()
 	{
-		int result = FARRPluginRCW.MyPlugin_DoShowReadMe();
-		return result;
+		return FARRPluginRCW.MyPlugin_DoShowReadMe();
 	}
 
 	internal static int MyPlugin_SetState(int newstateval)
@@ -423,14 +405,12 @@ internal partial class Module1
 
 	internal unsafe static int PluginFunc_Inform_SearchBegins(sbyte* searchstring_raw, sbyte* searchstring_lc_nokeywords, int explicitinvocation)
 	{
-		int result = FARRPluginRCW.PluginFunc_Inform_SearchBegins(searchstring_raw, searchstring_lc_nokeywords, explicitinvocation);
-		return result;
+		return FARRPluginRCW.PluginFunc_Inform_SearchBegins(searchstring_raw, searchstring_lc_nokeywords, explicitinvocation);
 	}
 
 	internal unsafe static int PluginFunc_Inform_RegexSearchMatch(sbyte* searchstring_raw, sbyte* searchstring_lc_nokeywords, int regexgroups, sbyte** regexcharps)
 	{
-		int result = FARRPluginRCW.PluginFunc_Inform_RegexSearchMatch(searchstring_raw, searchstring_lc_nokeywords, regexgroups, regexcharps);
-		return result;
+		return FARRPluginRCW.PluginFunc_Inform_RegexSearchMatch(searchstring_raw, searchstring_lc_nokeywords, regexgroups, regexcharps);
 	}
 
 	internal static void PluginFunc_Inform_SearchEnds()
@@ -450,38 +430,32 @@ internal partial class Module1
 
 	internal static int PluginFunc_Ask_WantFeature(E_WantFeaturesT featureid)
 	{
-		int result = FARRPluginRCW.PluginFunc_Ask_WantFeature(featureid);
-		return result;
+		return FARRPluginRCW.PluginFunc_Ask_WantFeature(featureid);
 	}
 
 	internal static E_SearchStateT PluginFunc_Ask_SearchState()
 	{
-		E_SearchStateT result = FARRPluginRCW.PluginFunc_Ask_SearchState();
-		return result;
+		return FARRPluginRCW.PluginFunc_Ask_SearchState();
 	}
 
 	internal static E_ResultAvailableStateT PluginFunc_Ask_IsAnyResultAvailable()
 	{
-		E_ResultAvailableStateT result = FARRPluginRCW.PluginFunc_Ask_IsAnyResultAvailable();
-		return result;
+		return FARRPluginRCW.PluginFunc_Ask_IsAnyResultAvailable();
 	}
 
 	internal static int PluginFunc_Ask_HowManyItemResultsAreReady()
 	{
-		int result = FARRPluginRCW.PluginFunc_Ask_HowManyItemResultsAreReady();
-		return result;
+		return FARRPluginRCW.PluginFunc_Ask_HowManyItemResultsAreReady();
 	}
 
 	internal static int PluginFunc_Request_LockResults(int dolock)
 	{
-		int result = FARRPluginRCW.PluginFunc_Request_LockResults(dolock);
-		return result;
+		return FARRPluginRCW.PluginFunc_Request_LockResults(dolock);
 	}
 
 	internal unsafe static int PluginFunc_Request_ItemResultByIndex(int resultindex, sbyte* destbuf_path, sbyte* destbuf_caption, sbyte* destbuf_groupname, sbyte* destbuf_iconfilename, void** tagvoidpp, int maxlen, E_ResultPostProcessingT* resultpostprocmodep, int* scorep, E_EntryTypeT* entrytypep)
 	{
-		int result = FARRPluginRCW.PluginFunc_Request_ItemResultByIndex(resultindex, destbuf_path, destbuf_caption, destbuf_groupname, destbuf_iconfilename, tagvoidpp, maxlen, resultpostprocmodep, scorep, entrytypep);
-		return result;
+		return FARRPluginRCW.PluginFunc_Request_ItemResultByIndex(resultindex, destbuf_path, destbuf_caption, destbuf_groupname, destbuf_iconfilename, tagvoidpp, maxlen, resultpostprocmodep, scorep, entrytypep);
 	}
 
 	internal unsafe static int PluginFunc_Request_TextResultCharp(sbyte** charp)
@@ -492,14 +466,12 @@ internal partial class Module1
 
 	internal unsafe static int PluginFunc_Allow_ProcessTrigger(sbyte* destbuf_path, sbyte* destbuf_caption, sbyte* destbuf_groupname, int pluginid, int thispluginid, int score, E_EntryTypeT entrytype, void* tagvoidp, int* closeafterp)
 	{
-		int result = FARRPluginRCW.PluginFunc_Allow_ProcessTrigger(destbuf_path, destbuf_caption, destbuf_groupname, pluginid, thispluginid, score, entrytype, tagvoidp, closeafterp);
-		return result;
+		return FARRPluginRCW.PluginFunc_Allow_ProcessTrigger(destbuf_path, destbuf_caption, destbuf_groupname, pluginid, thispluginid, score, entrytype, tagvoidp, closeafterp);
 	}
 
 	internal unsafe static int PluginFunc_Do_AdjustResultScore(sbyte* itempath, int* scorep)
 	{
-		int result = FARRPluginRCW.PluginFunc_Do_AdjustResultScore(itempath, scorep);
-		return result;
+		return FARRPluginRCW.PluginFunc_Do_AdjustResultScore(itempath, scorep);
 	}
 
 	internal unsafe static void SerializeObject(CObject* e, CArchive* ar)
@@ -521,8 +493,7 @@ internal partial class Module1
 
 	internal unsafe static AFX_MSGMAP* GetAppMessageMap(CMSVC_TestPluginApp* e)
 	{
-		AFX_MSGMAP* result = GetBaseMessageMap();
-		return result;
+		return GetBaseMessageMap();
 	}
 
 	internal unsafe static void DestroyApp(CMSVC_TestPluginApp* e)
@@ -533,8 +504,7 @@ internal partial class Module1
 	internal unsafe static int InitApp(CMSVC_TestPluginApp* e)
 	{
 		InitWinApp((CWinApp*)e);
-		int result = 1;
-		return result;
+		return 1;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -732,7 +702,7 @@ internal partial class Module1
 			{
 				Cleanup(A_0, null);
 			}
-			ThrowModuleLoadException(GetRootMessage((StringRoot*)A_0), (Exception)null);
+			ThrowModuleLoadException(GetRootMessage((StringRoot*)A_0), null);
 		}
 	}
 
@@ -757,23 +727,21 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void FreeRoot(StringRoot* e)
 	{
-		GCHandle gCHandle = (GCHandle)new IntPtr(*(void**)e);
-		gCHandle.Free();
+		((GCHandle)new IntPtr(*(void**)e)).Free();
 		*(IntPtr*)e = default(IntPtr);
 	}
 
 	[DebuggerStepThrough]
 	internal unsafe static StringRoot* SetRootMessage(StringRoot* e, string message)
 	{
-		GCHandle gCHandle = (GCHandle)new IntPtr(*(void**)e);
-		gCHandle.Target = message;
+		GCHandle handle = (GCHandle)new IntPtr(*(void**)e);
+		handle.Target = message;
 		return e;
 	}
 
 	internal unsafe static string GetRootMessage(StringRoot* e)
 	{
-		GCHandle gCHandle = (GCHandle)new IntPtr(*(void**)e);
-		return (string)gCHandle.Target;
+		return (string)((GCHandle)new IntPtr(*(void**)e)).Target;
 	}
 
 	internal unsafe static void RegisterDomainExit()
@@ -795,9 +763,8 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_m()
 	{
-		bool flag = true;
 		int result = 0;
-		if (EnsureAtExitReady() == flag)
+		if (EnsureAtExitReady())
 		{
 			_onexitbegin_m = (delegate*<void>*)Marshal.AllocHGlobal(128).ToPointer();
 			_onexitend_m = _onexitbegin_m;
@@ -810,7 +777,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		if (EnsureAtExitReady() == true)
+		if (EnsureAtExitReady())
 		{
 			__onexitbegin_app_domain = (delegate*<void>*)Marshal.AllocHGlobal(128).ToPointer();
 			__onexitend_app_domain = __onexitbegin_app_domain;
@@ -831,8 +798,7 @@ internal partial class Module1
 	{
 		if ((uint)(*(void**)e) != 0)
 		{
-			nint intPtr = new IntPtr(*(void**)e);
-			return (ValueType)GCHandle.FromIntPtr(intPtr);
+			return GCHandle.FromIntPtr(new IntPtr(*(void**)e));
 		}
 		return null;
 	}
