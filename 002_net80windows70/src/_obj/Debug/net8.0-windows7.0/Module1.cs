@@ -283,9 +283,9 @@ internal partial class Module1
 	}
 
 	[SpecialName]
-	internal unsafe static CDumpContext* CopyDumpContext(CDumpContext* byref, CDumpContext* dcSrc)
+	internal unsafe static CDumpContext* CopyDumpContext(CDumpContext* e, CDumpContext* dcSrc)
 	{
-		return byref;
+		return e;
 	}
 
 	[SpecialName]
@@ -598,16 +598,16 @@ internal partial class Module1
 		firstInitState = Progress.State.NotStarted;
 	}
 
-	internal unsafe static void InitializeDefaultDomainStep(LanguageSupport* A_0)
+	internal unsafe static void InitializeDefaultDomainStep(LanguageSupport* languageSupport)
 	{
-		SetRootMessage((StringRoot*)A_0, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		SetRootMessage((StringRoot*)languageSupport, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		InitializeDefaultDomain();
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void RegisterUnloadStep(LanguageSupport* A_0)
+	internal unsafe static void RegisterUnloadStep(LanguageSupport* languageSupport)
 	{
-		SetRootMessage((StringRoot*)A_0, "The C++ module failed to load during registration for the unload events.\n");
+		SetRootMessage((StringRoot*)languageSupport, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterUnloadHandler(DomainUnload);
 	}
 
@@ -647,7 +647,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-	internal unsafe static void Cleanup(LanguageSupport* A_0, Exception innerException)
+	internal unsafe static void Cleanup(LanguageSupport* languageSupport, Exception innerException)
 	{
 		try
 		{
@@ -670,13 +670,13 @@ internal partial class Module1
 
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[DebuggerStepThrough]
-	internal unsafe static void LoadModule(LanguageSupport* A_0)
+	internal unsafe static void LoadModule(LanguageSupport* languageSupport)
 	{
 		bool result = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
-			SetRootMessage((StringRoot*)A_0, "The C++ module failed to load.\n");
+			SetRootMessage((StringRoot*)languageSupport, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
@@ -686,23 +686,23 @@ internal partial class Module1
 				Interlocked.Increment(ref domainCount);
 				result = true;
 			}
-			DoInitialize(A_0);
+			DoInitialize(languageSupport);
 		}
 		catch (Exception ex)
 		{
 			if (result)
 			{
-				Cleanup(A_0, ex);
+				Cleanup(languageSupport, ex);
 			}
-			ThrowModuleLoadException(GetRootMessage((StringRoot*)A_0), ex);
+			ThrowModuleLoadException(GetRootMessage((StringRoot*)languageSupport), ex);
 		}
 		catch
 		{
 			if (result)
 			{
-				Cleanup(A_0, null);
+				Cleanup(languageSupport, null);
 			}
-			ThrowModuleLoadException(GetRootMessage((StringRoot*)A_0), null);
+			ThrowModuleLoadException(GetRootMessage((StringRoot*)languageSupport), null);
 		}
 	}
 
@@ -712,9 +712,9 @@ internal partial class Module1
 		return e;
 	}
 
-	internal unsafe static void DestroyLanguageSupport(LanguageSupport* A_0)
+	internal unsafe static void DestroyLanguageSupport(LanguageSupport* languageSupport)
 	{
-		FreeRoot((StringRoot*)A_0);
+		FreeRoot((StringRoot*)languageSupport);
 	}
 
 	[DebuggerStepThrough]
